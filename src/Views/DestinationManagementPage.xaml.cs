@@ -1,0 +1,23 @@
+/*
+ * Code-behind for the destination management page that the destination menu links to; the
+ * constructor only loads its XAML.
+ */
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Common.Price.Views
+{
+    /// <summary>
+    /// DestinationManagementPage.xaml 的交互逻辑
+    /// </summary>
+    public partial class DestinationManagementPage : Page
+    {
+        /// <summary>
+        /// 目的地管理页面
+        /// </summary>
+        public DestinationManagementPage()
+        {
+            InitializeComponent();
+        }
+    }
+}

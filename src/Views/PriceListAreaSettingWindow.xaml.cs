@@ -1,0 +1,23 @@
+/*
+ * Code-behind for the price list area setting window; its constructor only loads the XAML, an
+ * empty grid.
+ */
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Common.Price.Views
+{
+    /// <summary>
+    /// PriceListAreaSettingWindow.xaml 的交互逻辑
+    /// </summary>
+    public partial class PriceListAreaSettingWindow : Window
+    {
+        /// <summary>
+        /// 构造函数
+        /// </summary>
+        public PriceListAreaSettingWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}

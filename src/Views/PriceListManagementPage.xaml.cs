@@ -1,0 +1,23 @@
+/*
+ * Code-behind for the price list management page that the price menu links to; the constructor
+ * only loads its XAML.
+ */
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Common.Price.Views
+{
+    /// <summary>
+    /// PriceListManagementPage.xaml 的交互逻辑
+    /// </summary>
+    public partial class PriceListManagementPage : Page
+    {
+        /// <summary>
+        /// 构造函数
+        /// </summary>
+        public PriceListManagementPage()
+        {
+            InitializeComponent();
+        }
+    }
+}
