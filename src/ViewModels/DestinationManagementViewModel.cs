@@ -16,6 +16,8 @@ using Common.Controls;
 
 namespace Common.Price.ViewModels {
     public class DestinationManagementViewModel : Microsoft.Practices.Prism.ViewModel.NotificationObject {
+        private static Common.DataRequest DataRequest => DataAccess.DataRequest;
+
         #region Commands
         public Microsoft.Practices.Prism.Commands.DelegateCommand AddCommand { get; private set; }
         public Microsoft.Practices.Prism.Commands.DelegateCommand DeleteCommand { get; private set; }

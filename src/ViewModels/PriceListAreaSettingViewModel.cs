@@ -1,4 +1,5 @@
 using Common.Export;
+using Common.Offices;
 using Common.Price.Data;
 using Common.Price.Models;
 using Common.Utils;
@@ -20,6 +21,8 @@ namespace Common.Price.ViewModels
 {
     public class PriceListAreaSettingViewModel : NotificationObject
     {
+        private static Common.DataRequest DataRequest => DataAccess.DataRequest;
+
         private bool _isLoading = false;
         private bool _isEditable = true;
         private int? _status = 1;
@@ -560,7 +563,7 @@ namespace Common.Price.ViewModels
             List<DataRow> list = new List<DataRow>();
             foreach (DataRow row in Data.Rows)
             {
-                if (row["IsSelected"].Equals("True"))
+                if (row["IsSelected"].Equals(true))
                 {
                     list.Add(row);
                 }

@@ -5,6 +5,8 @@ using System.Data;
 using System.Linq;
 using System.Windows;
 using Common.DataAccess;
+using Common.Export;
+using Common.Offices;
 using Common.Price.Data;
 using Common.Price.Views;
 using Common.Utils;
@@ -19,6 +21,8 @@ namespace Common.Price.ViewModels
 {
     public class PriceListManagementViewModel : NotificationObject
     {
+        private static Common.DataRequest DataRequest => DataAccess.DataRequest;
+
         #region Command
 
         public DelegateCommand DownloadTemplateCommand { get; private set; }
