@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace Host
+{
+    public partial class App : Application
+    {
+    }
+}
