@@ -19,5 +19,13 @@ namespace Common.Price.Views
         {
             InitializeComponent();
         }
+
+        /// <summary>
+        /// 搜索框文字交给 SearchAction
+        /// </summary>
+        private void SearchChanged(object sender, TextChangedEventArgs e)
+        {
+            (DataContext as ViewModels.DestinationManagementViewModel).SearchAction(search.Text);
+        }
     }
 }
