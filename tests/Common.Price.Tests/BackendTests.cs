@@ -23,7 +23,7 @@ public class Backend : IDisposable
     public void Dispose() => process.Kill();
 }
 
-public class JobTests : IClassFixture<Backend>
+public partial class JobTests : IClassFixture<Backend>
 {
     static Common.DataRequest Request => Common.Price.DataAccess.DataRequest;
 
