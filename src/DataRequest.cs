@@ -64,7 +64,8 @@ namespace Common
             }
             foreach (JArray row in rows)
             {
-                table.Rows.Add(row.Select(v => v.Type == JTokenType.Null ? DBNull.Value : ((JValue)v).Value).ToArray());
+                table.Rows.Add(row.Select(v => v.Type == JTokenType.Null ? DBNull.Value
+                    : v.Type == JTokenType.Integer && (long)v >= int.MinValue && (long)v <= int.MaxValue ? (int)v : ((JValue)v).Value).ToArray());
             }
             option?.Invoke(table);
             return table;

@@ -58,6 +58,7 @@ public partial class JobTests
     public void PriceListWithFeesAndItems()
     {
         var prices = Request.Query(string.Format(Source.Sql("PriceListManagement", "pi.price_id(+)"), "and t.name like ?"), new object[] { "%快递%" }, DataColumnUtils.IsSelectedDefaultFalse);
+        Assert.IsType<int>(prices.Rows[0]["ID"]); // the page selects it into an int? PriceId
         Assert.Equal("15%", prices.Rows[0]["FUEL_FEE"]);
         Assert.Equal("admin", prices.Rows[0]["MODIFY_USER"]);
         var items = Request.Query(Source.Sql("PriceListManagement", "order by t.begin_weight"), new object[] { 1, 1, 1 }, DataColumnUtils.IsSelectedDefaultFalse);
