@@ -233,7 +233,7 @@ namespace Common.Price.ViewModels
                                        t.status,
                                        (select count(t3.postcode)
                                           from t_des_postcode t3
-                                         where t3.des_id = 0) as postcode_count,
+                                         where t3.des_id = t.id) as postcode_count,
                                        (case
                                          when t.alias is null then
                                           tmp.alias
@@ -246,7 +246,7 @@ namespace Common.Price.ViewModels
                                                from t_des_alias t1
                                               inner join t_des t2
                                                  on t1.des_id = t2.id
-                                              where upper(t1.alias) != upper(t2.alias)
+                                              where t2.alias is null or upper(t1.alias) != upper(t2.alias)
                                               group by des_id) tmp
                                     on t.id = tmp.des_id
                                  where t.id = ? "  ;
@@ -447,12 +447,14 @@ namespace Common.Price.ViewModels
                             // Trim also removes the carriage return left at the end of each line
                             // by the line-feed split.
                             PostCodeData.Rows[row][c] = pasteData[i][j].Trim();
-                            // c advances only after a successful write, so when a write throws,
-                            // the next value is tried in the same column.
                             c++;
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            // A value the column rejects is reported and its column skipped, so the
+                            // next value still lands in its own column.
+                            MessageBox.Show(ex.Message);
+                            c++;
                         }
                     }
                     row++;

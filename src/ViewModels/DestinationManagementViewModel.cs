@@ -132,11 +132,11 @@ namespace Common.Price.ViewModels {
         public void Query() {
             try {
                 if(!string.IsNullOrEmpty(this.BaseSql)) {
+                    if(DataTable != null)
+                        DataTable.Clear();
                     BackgroundWorker bw = new BackgroundWorker();
                     bw.DoWork += (sender, e) => {
                         try {
-                            if(DataTable != null)
-                                DataTable.Clear();
                             IsLoading = true;
                             string sqlStr = string.Format(this.BaseSql, "");
                             DataTable tmpTable = DataRequest.Query(sqlStr, DataColumnUtils.IsSelectedDefaultFalse);
@@ -146,7 +146,8 @@ namespace Common.Price.ViewModels {
                         }
                     };
                     bw.RunWorkerCompleted += (sender, e) => {
-                        DataTable = (DataTable)e.Result;
+                        if(e.Result != null)
+                            DataTable = (DataTable)e.Result;
                         IsLoading = false;
                     };
                     bw.RunWorkerAsync();

@@ -246,7 +246,7 @@ namespace Common.Price.ViewModels
                        t.price_id,
                        t2.code,
                       t.VOLUMETRIC_METHOD,
-                       (case t2.id when null then 0 else 1 end) as is_valid,
+                       (case when t2.id is null then 0 else 1 end) as is_valid,
                                    (case
                                      when t.discount is null or t.discount = 0 then
                                       null
@@ -266,6 +266,12 @@ namespace Common.Price.ViewModels
             };
             worker.RunWorkerCompleted += (sender, e) =>
             {
+                if (e.Error != null)
+                {
+                    IsLoading = false;
+                    MessageBox.Show(e.Error.Message);
+                    return;
+                }
                 Data = e.Result as DataTable;
                 SaveData = e.Result as DataTable;
                 IsLoading = false;
@@ -321,7 +327,7 @@ namespace Common.Price.ViewModels
                         description = Converter.Convert<string>(row["DESCRIPTION"]),
                         chargedMark = Converter.Convert<string>(row["CHARGED_MARK"]),
                         discount = Converter.Convert<decimal?>(row["DISCOUNT"]),
-                        volumetricMethod = VolumetricMethod
+                        volumetricMethod = Converter.Convert<int?>(row["VOLUMETRIC_METHOD"])
 
 
                     };
@@ -332,6 +338,10 @@ namespace Common.Price.ViewModels
                     if (param.areaId == 0 || param.areaId == null)
                     {
                         Message += Common.Price.Data.Language.Get("Lang.Alert.Required", "Lang.Partition") + "\r\n";
+                    }
+                    if (string.IsNullOrWhiteSpace(param.name) || param.areaId == 0 || param.areaId == null)
+                    {
+                        continue;
                     }
 
                     IList<object> list = new List<object>();
@@ -384,7 +394,8 @@ namespace Common.Price.ViewModels
 
                 if (!string.IsNullOrEmpty(Message))
                 {
-                    throw new Exception(Message);
+                    MessageBox.Show(Message);
+                    return;
                 }
                 Toast.Show(Common.Price.Data.Language.Get("Lang.SaveSuccess"));
                 Query();
@@ -422,13 +433,13 @@ namespace Common.Price.ViewModels
         /// </summary>
         public void Import()
         {
-            Data.Rows.Clear();
-
             string Message = string.Empty;
             OpenFileDialog file = new OpenFileDialog();
             file.Filter = "Excel文件|*.xls;*.xlsx";
             if (file.ShowDialog() == true)
             {
+                Data.Rows.Clear();
+
                 Dictionary<string, string> columns = new Dictionary<string, string>();
                 columns.Add(Common.Price.Data.Language.Get("Lang.Des"), "NAME"); columns.Add(Common.Price.Data.Language.Get("Lang.Partition"), "AREA_ID"); columns.Add(Common.Price.Data.Language.Get("Lang.ExpectArrivalTime"), "ESTIMATED_TIME"); columns.Add(Common.Price.Data.Language.Get("Lang.LimitWeight"), "WEIGHT_LIMIT");
                 columns.Add(Common.Price.Data.Language.Get("Lang.LimitLength"), "LENGTH_LIMIT"); columns.Add(Common.Price.Data.Language.Get("Lang.LimitVolume"), "VOLUME_LIMIT"); columns.Add(Common.Price.Data.Language.Get("Lang.Instructions"), "DESCRIPTION"); columns.Add(Common.Price.Data.Language.Get("Lang.Discount"), "DISCOUNT");

@@ -457,6 +457,12 @@ namespace Common.Price.ViewModels
 
                 priceWorker.RunWorkerCompleted += delegate (object sender, RunWorkerCompletedEventArgs e)
                 {
+                    if (e.Error != null)
+                    {
+                        IsLoading = false;
+                        MessageBox.Show(e.Error.Message);
+                        return;
+                    }
                     var result = (DataTable)e.Result;
 
                     foreach (DataRow row in result.Rows)
@@ -563,6 +569,12 @@ namespace Common.Price.ViewModels
             };
             worker.RunWorkerCompleted += delegate (object sender, RunWorkerCompletedEventArgs e)
             {
+                if (e.Error != null)
+                {
+                    IsLoading = false;
+                    MessageBox.Show(e.Error.Message);
+                    return;
+                }
                 Area = (DataTable)e.Result;
                 AreaSelectedIndex = 0;
                 IsLoading = false;
@@ -948,6 +960,7 @@ namespace Common.Price.ViewModels
                             PriceType = 3;
                             break;
                         default:
+                            PriceType = null;
                             break;
                     }
 

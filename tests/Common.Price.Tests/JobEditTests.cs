@@ -32,6 +32,7 @@ public partial class JobTests
         int id = Request.Query(string.Format(baseSql, "where t.name like '%法%' or t.code like '%法%'"), null).Rows[0]["ID"].Convert<int>();
         var data = Request.QueryDictionary(Source.Sql("DesEdit", "t.alias || ' | '"), new object[] { id }, true);
         Assert.Equal("法国", data["NAME"]);
+        Assert.Contains("UK", (string)Request.QueryDictionary(Source.Sql("DesEdit", "t.alias || ' | '"), new object[] { 2 }, true)["ALIAS"]); // own alias null
         var postcodes = Request.Query(string.Format(Source.Sql("DesEdit", "t.des_id={0}"), id), DataColumnUtils.IsSelectedDefaultFalse, true);
         Assert.Equal("偏远", postcodes.Rows[0]["POSTCODETYPE"]);
         Assert.Equal("success", Request.Post<int?>("/des/update", JsonConvert.SerializeObject(des with { id = (int?)id, name = "法國" })).Status);
@@ -45,11 +46,13 @@ public partial class JobTests
     [Fact]
     public void AreaQuerySaveDelete()
     {
-        var area = new[] { new { areaId = (int?)3, name = "澳大利亚", status = "1", estimatedTime = "7天", weightLimit = (decimal?)20, lengthLimit = (decimal?)null, volumeLimit = (decimal?)null, priceId = (int?)1, description = "", chargedMark = "0", discount = (decimal?)null, volumetricMethod = (int?)5000 } };
+        var area = new { areaId = (int?)3, name = "澳大利亚", status = "1", estimatedTime = "7天", weightLimit = (decimal?)20, lengthLimit = (decimal?)null, volumeLimit = (decimal?)null, priceId = (int?)1, description = "", chargedMark = "0", discount = (decimal?)null, volumetricMethod = (int?)5000 };
         Assert.Empty(Request.Query(Source.Sql("PriceListAreaSetting", "where a.name=?"), new object[] { "澳大利亚", 1 }, DataColumnUtils.IsSelectedDefaultFalse, true).Rows);
-        Assert.Equal("success", Request.Post<int?>("/area/addBatch", JsonConvert.SerializeObject(area)).Status);
+        Assert.Equal("success", Request.Post<int?>("/area/addBatch", JsonConvert.SerializeObject(new[] { area, area with { name = "火星" } })).Status);
         var areas = Request.Query(Source.Sql("PriceListAreaSetting", "as is_valid"), new object[] { 1 }, DataColumnUtils.IsSelectedDefaultFalse, true);
         Assert.Equal("AU", areas.Select("NAME = '澳大利亚'")[0]["CODE"]);
+        Assert.Equal(0, areas.Select("NAME = '火星'")[0]["IS_VALID"].Convert<int>()); // no such destination
+        Request.Post<int?>("/area/delete", JsonConvert.SerializeObject(new { name = "火星", priceId = 1 }));
         Assert.Equal("success", Request.Post<int?>("/area/delete", JsonConvert.SerializeObject(new { name = "澳大利亚", priceId = 1 })).Status);
         Assert.Equal(3, Request.Query(Source.Sql("PriceListAreaSetting", "as is_valid"), new object[] { 1 }, null).Rows.Count);
     }
