@@ -30,9 +30,10 @@ public partial class JobTests
         var des = new { id = (int?)null, region = "欧洲", code = "FR", name = "法国", postCodeExpression = "", phoneExpression = "", alias = "FRA", postCodeOrCities = new[] { new { desId = (int?)null, postCode = "75001", type = (int?)2 } } };
         Assert.Equal("success", Request.Post<int?>("/des/add", JsonConvert.SerializeObject(des)).Status);
         int id = Request.Query(string.Format(baseSql, "where t.name like '%法%' or t.code like '%法%'"), null).Rows[0]["ID"].Convert<int>();
-        var data = Request.QueryDictionary(Source.Sql("DesEdit", "t.alias || ' | '"), new object[] { id }, true);
+        string desSql = Source.Sql("DesEdit", "t.alias || ' | '");
+        var data = Request.QueryDictionary(desSql, new object[] { id }, true);
         Assert.Equal("法国", data["NAME"]);
-        Assert.Contains("UK", (string)Request.QueryDictionary(Source.Sql("DesEdit", "t.alias || ' | '"), new object[] { 2 }, true)["ALIAS"]); // own alias null
+        Assert.Contains("UK", (string)Request.QueryDictionary(desSql, new object[] { 2 }, true)["ALIAS"]); // own alias null
         var postcodes = Request.Query(string.Format(Source.Sql("DesEdit", "t.des_id={0}"), id), DataColumnUtils.IsSelectedDefaultFalse, true);
         Assert.Equal("偏远", postcodes.Rows[0]["POSTCODETYPE"]);
         Assert.Equal("success", Request.Post<int?>("/des/update", JsonConvert.SerializeObject(des with { id = (int?)id, name = "法國" })).Status);
