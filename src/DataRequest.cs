@@ -115,7 +115,3 @@ namespace Common
         public T Data { get; set; }
     }
 }
-
-// The view models import these namespaces and reach DataAccess.DataRequest through a member.
-namespace Common.DataAccess { }
-namespace DataAccess { }

@@ -10,7 +10,3 @@ namespace Common.Price.Models
         public string Code { get; set; }
     }
 }
-
-// Imported by DestinationManagementViewModel, which uses nothing from them.
-namespace Common.Price.Model { }
-namespace Common.Controls { }

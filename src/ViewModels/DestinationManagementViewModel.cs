@@ -1,4 +1,3 @@
-using Common.DataAccess;
 using Common.Export;
 using Common.Offices;
 using Common.Utils;
@@ -11,8 +10,6 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using Common.Price.Views;
-using Common.Price.Model;
-using Common.Controls;
 
 namespace Common.Price.ViewModels {
     public class DestinationManagementViewModel : Microsoft.Practices.Prism.ViewModel.NotificationObject {

@@ -3,7 +3,6 @@ using Common.Offices;
 using Common.Price.Data;
 using Common.Price.Models;
 using Common.Utils;
-using DataAccess;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Data;
 using System.Linq;
 using System.Windows;
-using Common.DataAccess;
 using Common.Export;
 using Common.Offices;
 using Common.Price.Data;
