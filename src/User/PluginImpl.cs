@@ -52,7 +52,7 @@ namespace User
             {
                 // The read and write codes add the same entry, so a user holding both gets it
                 // twice until DistinctMenu runs.
-                if (result.ToString() == "W_Price" || result.ToString() == "R_Price")
+                if (result == "W_Price" || result == "R_Price")
                 {
                     menuList.Add(new Menu()
                     {
@@ -60,7 +60,7 @@ namespace User
                         Runner = new Runner() { Link = "pack://application:,,,/Common.Price;component/Views/PriceListManagementPage.xaml" }
                     });
                 }
-                if (result.ToString() == "W_Des" || result.ToString() == "R_Des")
+                if (result == "W_Des" || result == "R_Des")
                 {
                     menuList.Add(new Menu()
                     {

@@ -256,7 +256,7 @@ namespace Common.Price.ViewModels
                 Data = DataAccess.DataRequest.QueryDictionary(sql1, new object[] { Id}, true);
 
 
-                string sql2 = "";
+                string sql2;
                 // With no Id or no loaded row, a query that matches nothing still returns an empty
                 // table with the POSTCODE and POSTCODETYPE columns, so the grid gets the same
                 // schema to edit.
@@ -400,7 +400,7 @@ namespace Common.Price.ViewModels
             var dgcs = _dataGrid.Columns;
             foreach (var item in dgcs)
             {
-                foreach (System.Data.DataColumn dc in PostCodeData.Columns)
+                foreach (DataColumn dc in PostCodeData.Columns)
                 {
                     if (dc.ColumnName == item.SortMemberPath)
                     {

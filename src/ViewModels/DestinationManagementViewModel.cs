@@ -98,7 +98,7 @@ namespace Common.Price.ViewModels {
             QueryCommand = new Microsoft.Practices.Prism.Commands.DelegateCommand(Query);
             UpdateCommand = new Microsoft.Practices.Prism.Commands.DelegateCommand(Update);
             SaveCommand = new Microsoft.Practices.Prism.Commands.DelegateCommand(Save);
-            SearchAction = new Action<string>(Search);
+            SearchAction = Search;
             ExportCommand = new Microsoft.Practices.Prism.Commands.DelegateCommand(Export);
             ImportCommand = new Microsoft.Practices.Prism.Commands.DelegateCommand(Import);
             DownloadTemplateCommand = new Microsoft.Practices.Prism.Commands.DelegateCommand(DownloadTemplate);
@@ -273,8 +273,7 @@ namespace Common.Price.ViewModels {
                 return;
             string wheres = $@"where t.id={id}";
             string sqlStr = string.Format(this.BaseSql, wheres);
-            var tmpTable = DataTable.Clone();
-            tmpTable = DataRequest.Query(sqlStr, DataColumnUtils.IsSelectedDefaultTrue, true);
+            var tmpTable = DataRequest.Query(sqlStr, DataColumnUtils.IsSelectedDefaultTrue, true);
             var row = tmpTable?.Rows[0];
             foreach(DataRow dr in DataTable.Rows) {
                 if(dr["ID"].ToString().Convert<int>() == id) {
@@ -342,7 +341,7 @@ namespace Common.Price.ViewModels {
         /// </summary>
         public void DownloadTemplate() {
             string desTemplate = Data.Language.Get("Lang.DesTemplate");
-            string sourcePath = Directory.GetCurrentDirectory() + $@"\{ "ExcelTemplate\\"}{Data.Language.Get("Lang.DesTemplate")}";
+            string sourcePath = Directory.GetCurrentDirectory() + $@"\ExcelTemplate\{desTemplate}";
             ExportUtils.DownloadTemplate(desTemplate, sourcePath);
         }
 

@@ -287,8 +287,7 @@ namespace Common.Price.ViewModels
         {
             if (!string.IsNullOrEmpty(str))
             {
-                DataTable dt = new DataTable();
-                dt = Data.Clone();
+                DataTable dt = Data.Clone();
                 IEnumerable<DataRow> queryrow = Data.AsEnumerable().Where(a => a["NAME"].ToString().Contains(str) || a["CODE"].ToString().Contains(str.ToUpper().Trim()));
                 foreach (var v in queryrow)
                 {
@@ -322,7 +321,7 @@ namespace Common.Price.ViewModels
                         weightLimit = Converter.Convert<decimal?>(row["WEIGHT_LIMIT"]),
                         lengthLimit = Converter.Convert<decimal?>(row["LENGTH_LIMIT"]),
                         volumeLimit = Converter.Convert<decimal?>(row["VOLUME_LIMIT"]),
-                        priceId = Converter.Convert<int?>(Id),
+                        priceId = Id,
                         description = Converter.Convert<string>(row["DESCRIPTION"]),
                         chargedMark = Converter.Convert<string>(row["CHARGED_MARK"]),
                         discount = Converter.Convert<decimal?>(row["DISCOUNT"]),
@@ -456,7 +455,6 @@ namespace Common.Price.ViewModels
                         dt.Rows[i]["STATUS"] = 1;
                         string Name = string.Empty;
 
-                        Dictionary<string, object> result = new Dictionary<string, object>();
                         if (!string.IsNullOrWhiteSpace(dt.Rows[i]["NAME"].ToString()))
                         {
                             Name = dt.Rows[i]["NAME"].ToString().Trim();
@@ -468,7 +466,7 @@ namespace Common.Price.ViewModels
                                                 from t_des t 
                                                 where
                                                 t.status = 1 and t.name=? order by t.name asc";
-                        result = DataRequest.QueryDictionary(sql, new object[] { Name }, true);
+                        var result = DataRequest.QueryDictionary(sql, new object[] { Name }, true);
                         if (result["NAME"] == null)
                         {
                             Message += string.Format(dt.Rows[i]["NAME"].ToString() + ":" + Common.Price.Data.Language.Get("Lang.Alert.NotExist", "Lang.Des") + "\r\n");
@@ -614,16 +612,16 @@ namespace Common.Price.ViewModels
             }
             else
             {
-                char[] puzhou = Des.ToCharArray();
-                for (int i = 0; i < puzhou.Length; i++)
+                char[] chars = Des.ToCharArray();
+                for (int i = 0; i < chars.Length; i++)
                 {
-                    if (puzhou[i] >= 0x4E00 && puzhou[i] <= 0x9FBB)
+                    if (chars[i] >= 0x4E00 && chars[i] <= 0x9FBB)
                     {
                         DataDes = SaveDataDes.Where(p => p.Name.Contains(Des)).ToList();
                     }
                     else
                     {
-                        DataDes = SaveDataDes.Where(P => !string.IsNullOrEmpty(P.Code) && P.Code.Contains(Des.ToUpper().Trim())).ToList();
+                        DataDes = SaveDataDes.Where(p => !string.IsNullOrEmpty(p.Code) && p.Code.Contains(Des.ToUpper().Trim())).ToList();
                     }
                 }
             }

@@ -448,10 +448,9 @@ namespace Common.Price.ViewModels
                 priceWorker.DoWork += delegate (object sender, DoWorkEventArgs e)
                 {
                     IsLoading = true;
-                    var price = parameters.Length == 0
+                    e.Result = parameters.Length == 0
                         ? DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultFalse)
                         : DataRequest.Query(sql, parameters, DataColumnUtils.IsSelectedDefaultFalse);
-                    e.Result = price;
                 };
 
                 priceWorker.RunWorkerCompleted += delegate (object sender, RunWorkerCompletedEventArgs e)
@@ -838,7 +837,7 @@ namespace Common.Price.ViewModels
             }
             var model = new List<object>();
             var item = new Dictionary<string, long>();
-            item.Add("id", long.Parse(PriceId.ToString()));
+            item.Add("id", PriceId.Value);
             model.Add(item);
             var data = JsonConvert.SerializeObject(model);
             var result = MessageBox.Show(Language.Get("Lang.Alert.ConfirmDeleteSelected", "Lang.Permission.R_Price"),
@@ -931,7 +930,7 @@ namespace Common.Price.ViewModels
                     },
                     {Language.Get("Lang.Partition"),"AREA_ID"}
                 };
-                var table = new DataTable();
+                DataTable table;
                 if (type == "ImportMore")
                 {
                     table = ExcelHelper.ExcelToTable(ofd.FileName, config, "Area");
@@ -1006,9 +1005,8 @@ namespace Common.Price.ViewModels
             if (dlg.DialogResult == true)
             {
                 var templateType = (dlg.DataContext as PriceTemplateViewModel).PriceTemplate;
-                var saveFileName = string.Format("{0}", templateType);
-                var downFile = Environment.CurrentDirectory + string.Format("\\{0}{1}", "ExcelTemplate\\", templateType);
-                ExportUtils.DownloadTemplate(saveFileName, downFile);
+                var downFile = Environment.CurrentDirectory + "\\ExcelTemplate\\" + templateType;
+                ExportUtils.DownloadTemplate(templateType, downFile);
             }
         }
 
