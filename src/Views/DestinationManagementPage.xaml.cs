@@ -1,6 +1,7 @@
 /*
  * Code-behind for the destination management page that the destination menu links to; the
- * constructor only loads its XAML.
+ * constructor loads its XAML, and SearchChanged hands the search box text
+ * to the view model.
  */
 using System.Windows;
 using System.Windows.Controls;

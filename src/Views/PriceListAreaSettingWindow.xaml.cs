@@ -1,6 +1,6 @@
 /*
- * Code-behind for the price list area setting window; its constructor only loads the XAML, an
- * empty grid.
+ * Code-behind for the price list area setting window; its constructor loads the XAML, and
+ * SearchChanged hands the search box text to the view model.
  */
 using System.Windows;
 using System.Windows.Controls;

@@ -1,5 +1,5 @@
 /*
- * Code-behind for the price list edit window; the constructor only loads the XAML, an empty grid.
+ * Code-behind for the price list edit window; the constructor only loads the XAML.
  */
 using System.Windows;
 using System.Windows.Controls;

@@ -1,6 +1,7 @@
 /*
  * Code-behind for the price list management page that the price menu links to; the constructor
- * only loads its XAML.
+ * loads its XAML, and SearchChanged hands the search box text
+ * to the view model.
  */
 using System.Windows;
 using System.Windows.Controls;

@@ -1,5 +1,5 @@
 /*
- * Code-behind for the price template window; its constructor only loads the XAML, an empty grid.
+ * Code-behind for the price template window; its constructor only loads the XAML.
  */
 using System.Windows;
 
